@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Linq;
+using System.Threading.Tasks;
+using HOMo.Configuration;
+using HOMo.Properties;
+
+namespace HOMo.Actions.PeriodicActions
+{
+	[Export]
+	internal class IconChanger : PeriodicAction<IconChangerElement>
+	{
+		readonly System.Windows.Forms.NotifyIcon notifyIcon;
+		readonly IEnumerable<IStatusReporter> statusReporters;
+
+		[ImportingConstructor]
+		public IconChanger([Import("HistorySpan")] System.TimeSpan historySpan, IconChangerElement configuration, MainForm form, [ImportMany]IEnumerable<IStatusReporter> statusReporters)
+			: base(historySpan, configuration)
+		{
+			this.notifyIcon = form.notifyIcon;
+			this.statusReporters = statusReporters;
+		}
+
+		protected override async Task RunSingleAsync()
+		{
+			IEnumerable<IStatusReporter.Status> statii = statusReporters.Select(r => r.GetStatus(this.configuration.HistorySpan));
+
+			IStatusReporter.Level level = (IStatusReporter.Level)statii.Select(s => s.level).Max(l => (int)l);
+			switch (level)
+			{
+				case IStatusReporter.Level.Green:
+					notifyIcon.Icon = Resources.greenIcon;
+					break;
+				case IStatusReporter.Level.Yellow:
+					notifyIcon.Icon = Resources.yellowIcon;
+					break;
+				case IStatusReporter.Level.Red:
+					notifyIcon.Icon = Resources.redIcon;
+					break;
+			}
+
+			IEnumerable<string> texts = statii.Select(s => s.text).Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
+			notifyIcon.Text = string.Join("; ", texts);
+		}
+	}
+}
