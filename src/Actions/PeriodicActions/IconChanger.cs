@@ -10,6 +10,7 @@ namespace HOMo.Actions.PeriodicActions
 	[Export]
 	internal class IconChanger : PeriodicAction<IconChangerElement>
 	{
+		readonly MainForm form;
 		readonly System.Windows.Forms.NotifyIcon notifyIcon;
 		readonly IEnumerable<IStatusReporter> statusReporters;
 
@@ -17,6 +18,7 @@ namespace HOMo.Actions.PeriodicActions
 		public IconChanger([Import("HistorySpan")] System.TimeSpan historySpan, IconChangerElement configuration, MainForm form, [ImportMany]IEnumerable<IStatusReporter> statusReporters)
 			: base(historySpan, configuration)
 		{
+			this.form = form;
 			this.notifyIcon = form.notifyIcon;
 			this.statusReporters = statusReporters;
 		}
@@ -26,21 +28,26 @@ namespace HOMo.Actions.PeriodicActions
 			IEnumerable<IStatusReporter.Status> statii = statusReporters.Select(r => r.GetStatus(this.configuration.HistorySpan));
 
 			IStatusReporter.Level level = (IStatusReporter.Level)statii.Select(s => s.level).Max(l => (int)l);
-			switch (level)
-			{
-				case IStatusReporter.Level.Green:
-					notifyIcon.Icon = Resources.greenIcon;
-					break;
-				case IStatusReporter.Level.Yellow:
-					notifyIcon.Icon = Resources.yellowIcon;
-					break;
-				case IStatusReporter.Level.Red:
-					notifyIcon.Icon = Resources.redIcon;
-					break;
-			}
-
 			IEnumerable<string> texts = statii.Select(s => s.text).Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
-			notifyIcon.Text = string.Join("; ", texts);
+
+			// The tray icon belongs to the window's thread, which Mono's NotifyIcon needs.
+			form.BeginInvoke((System.Action)(() =>
+			{
+				switch (level)
+				{
+					case IStatusReporter.Level.Green:
+						notifyIcon.Icon = Resources.greenIcon;
+						break;
+					case IStatusReporter.Level.Yellow:
+						notifyIcon.Icon = Resources.yellowIcon;
+						break;
+					case IStatusReporter.Level.Red:
+						notifyIcon.Icon = Resources.redIcon;
+						break;
+				}
+
+				notifyIcon.Text = string.Join("; ", texts);
+			}));
 		}
 	}
 }
