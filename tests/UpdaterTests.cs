@@ -1,9 +1,11 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Concurrent;
+using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using HOMo.Actions.PeriodicActions;
 using HOMo.Configuration;
@@ -14,31 +16,30 @@ namespace HOMo.Tests
 {
     public class UpdaterTests
     {
-        /// <summary>
-        /// Serves a folder laid out as the update server's, on loopback, for one updater; the
-        /// update records the arguments it was started with beside itself.
-        /// </summary>
-        static (Updater updater, MainForm form, ConcurrentQueue<string> requests, string exe) Serve(
-            System.ComponentModel.Composition.Hosting.CompositionContainer container, Func<Updater, Version> version)
-        {
-            var setup = new CSharpCodeProvider().CompileAssemblyFromSource(
-                new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.GetTempFileName() + ".exe" },
-                "class Setup { static void Main(string[] a) { System.IO.File.WriteAllText(System.Reflection.Assembly.GetEntryAssembly().Location + \".args\", string.Join(\" \", a)); } }");
-            var listenerForPort = new TcpListener(IPAddress.Loopback, 0);
-            listenerForPort.Start();
-            int port = ((IPEndPoint)listenerForPort.LocalEndpoint).Port;
-            listenerForPort.Stop();
+        // The update records the arguments it was started with beside itself.
+        static readonly string Setup = new CSharpCodeProvider().CompileAssemblyFromSource(
+            new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.GetTempFileName() + ".exe" },
+            "class Setup { static void Main(string[] a) { System.IO.File.WriteAllText(System.Reflection.Assembly.GetEntryAssembly().Location + \".args\", string.Join(\" \", a)); } }")
+            .PathToAssembly;
 
+        /// <summary>
+        /// Serves LATEST/VERSION and {version}/{exe} on loopback at the updater's link, and
+        /// returns the paths asked for.
+        /// </summary>
+        static ConcurrentQueue<string> Serve(CompositionContainer container, Func<Version, Version> latest)
+        {
+            var portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            var link = $"http://127.0.0.1:{((IPEndPoint)portFinder.LocalEndpoint).Port}/homo/";
+            portFinder.Stop();
             var element = container.GetExportedValue<UpdaterElement>();
-            element.Link = new Uri($"http://127.0.0.1:{port}/homo");
-            var updater = container.GetExportedValue<Updater>();
-            var exe = Path.Combine(Path.GetTempPath(), element.Exe);
-            File.Delete(exe);
-            File.Delete(exe + ".args");
+            element.Link = new Uri(link.TrimEnd('/'));
+            var version = latest(container.GetExportedValue<Updater>().CurrentVersion);
+            File.Delete(Path.Combine(Path.GetTempPath(), element.Exe));
 
             var requests = new ConcurrentQueue<string>();
             var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/homo/");
+            listener.Prefixes.Add(link);
             listener.Start();
             Task.Run(async () =>
             {
@@ -47,22 +48,14 @@ namespace HOMo.Tests
                     var context = await listener.GetContextAsync();
                     var path = context.Request.Url.AbsolutePath;
                     requests.Enqueue(path);
-                    if (path == "/homo/LATEST/VERSION")
-                    {
-                        context.Response.Close(System.Text.Encoding.ASCII.GetBytes(version(updater).ToString()), false);
-                    }
-                    else if (path == $"/homo/{version(updater)}/{element.Exe}")
-                    {
-                        context.Response.Close(File.ReadAllBytes(setup.PathToAssembly), false);
-                    }
-                    else
-                    {
-                        context.Response.StatusCode = 404;
-                        context.Response.Close();
-                    }
+                    context.Response.Close(
+                        path.EndsWith("/LATEST/VERSION") ? Encoding.ASCII.GetBytes(version.ToString())
+                        : path.EndsWith($"/{version}/{element.Exe}") ? File.ReadAllBytes(Setup)
+                        : new byte[0],
+                        false);
                 }
             });
-            return (updater, container.GetExportedValue<MainForm>(), requests, setup.PathToAssembly);
+            return requests;
         }
 
         [Fact]
@@ -70,14 +63,18 @@ namespace HOMo.Tests
         {
             using (var container = Composition.Compose())
             {
-                var (updater, form, requests, setup) = Serve(container, u => new Version(u.CurrentVersion.Major + 1, 0));
+                Serve(container, current => new Version(current.Major + 1, 0));
+                var form = container.GetExportedValue<MainForm>();
+                Assert.NotEqual(IntPtr.Zero, form.Handle);
+                var updater = container.GetExportedValue<Updater>();
                 var exe = Path.Combine(Path.GetTempPath(), container.GetExportedValue<UpdaterElement>().Exe);
+                File.Delete(exe + ".args");
                 updater.Start();
                 Composition.WaitUntil(() => File.Exists(exe + ".args"));
                 Composition.Stop(updater);
 
                 Assert.Empty(updater.ExceptionHistory);
-                Assert.Equal(File.ReadAllBytes(setup), File.ReadAllBytes(exe));
+                Assert.Equal(File.ReadAllBytes(Setup), File.ReadAllBytes(exe));
                 Assert.Equal("/quiet", File.ReadAllText(exe + ".args"));
                 Assert.False(form.notifyIcon.Visible);
             }
@@ -88,7 +85,8 @@ namespace HOMo.Tests
         {
             using (var container = Composition.Compose())
             {
-                var (updater, form, requests, _) = Serve(container, u => u.CurrentVersion);
+                var requests = Serve(container, current => current);
+                var updater = container.GetExportedValue<Updater>();
                 updater.Start();
                 Composition.WaitUntil(() => requests.Count >= 2);
                 Composition.Stop(updater);
@@ -96,7 +94,7 @@ namespace HOMo.Tests
                 Assert.Empty(updater.ExceptionHistory);
                 Assert.All(requests, r => Assert.Equal("/homo/LATEST/VERSION", r));
                 Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), container.GetExportedValue<UpdaterElement>().Exe)));
-                Assert.True(form.notifyIcon.Visible);
+                Assert.True(container.GetExportedValue<MainForm>().notifyIcon.Visible);
             }
         }
     }

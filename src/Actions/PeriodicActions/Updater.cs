@@ -11,6 +11,7 @@ namespace HOMo.Actions.PeriodicActions
 	[Export]
 	internal class Updater : PeriodicAction<Configuration.UpdaterElement>
 	{
+		MainForm form;
 		System.Windows.Forms.NotifyIcon notifyIcon;
 		HttpClient httpClient;
 
@@ -22,6 +23,7 @@ namespace HOMo.Actions.PeriodicActions
 		public Updater([Import("HistorySpan")]TimeSpan historySpan, Configuration.UpdaterElement configuration, MainForm form)
 			: base(historySpan, configuration)
 		{
+			this.form = form;
 			notifyIcon = form.notifyIcon;
 			httpClient = new HttpClient(new HttpClientHandler { DefaultProxyCredentials = CredentialCache.DefaultCredentials }, true);
 			CurrentVersion = typeof(Updater).Assembly.GetName().Version;
@@ -57,7 +59,8 @@ namespace HOMo.Actions.PeriodicActions
 				await httpStream.CopyToAsync(fileStream);
 			}
 
-			notifyIcon.Visible = false;
+			// The tray icon belongs to the window's thread, which Mono's NotifyIcon needs.
+			form.Invoke((Action)(() => notifyIcon.Visible = false));
 
 			using (Process.Start(exeFilePath, "/quiet"))
 			{ }
