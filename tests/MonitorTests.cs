@@ -115,5 +115,27 @@ namespace HOMo.Tests
                 Array.ForEach(actions, Composition.Stop);
             }
         }
+
+        class LongTextReporter : IStatusReporter
+        {
+            public IStatusReporter.Status GetStatus(TimeSpan timeSpan) => new IStatusReporter.Status { text = new string('x', 40) };
+        }
+
+        [Fact]
+        public void IconChangerCutsJoinedTextsToTheTrayLimit()
+        {
+            using (var container = Composition.Compose())
+            {
+                var form = container.GetExportedValue<MainForm>();
+                Assert.NotEqual(IntPtr.Zero, form.Handle);
+                var reporters = new IStatusReporter[] { new LongTextReporter(), new LongTextReporter() };
+                var iconChanger = new IconChanger(TimeSpan.FromSeconds(1), container.GetExportedValue<IconChangerElement>(), form, reporters);
+                iconChanger.Start();
+
+                string joined = string.Join("; ", reporters.Select(r => r.GetStatus(Always).text));
+                Composition.WaitUntil(() => form.notifyIcon.Text == joined.Substring(0, 63));
+                Composition.Stop(iconChanger);
+            }
+        }
     }
 }

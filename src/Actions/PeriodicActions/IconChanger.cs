@@ -46,7 +46,9 @@ namespace HOMo.Actions.PeriodicActions
 						break;
 				}
 
-				notifyIcon.Text = string.Join("; ", texts);
+				// The tray's text holds at most 63 characters; a longer one throws.
+				string text = string.Join("; ", texts);
+				notifyIcon.Text = text.Length > 63 ? text.Substring(0, 63) : text;
 			}));
 		}
 	}
