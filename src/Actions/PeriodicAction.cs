@@ -1,71 +1,60 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.Threading;
 using System.Threading.Tasks;
-using HOMo.Configuration;
 
 namespace HOMo.Actions
 {
     /// <summary>
-    /// Runs RunSingleAsync on the thread pool and waits the configured interval after each run
-    /// finishes, so runs never overlap.
+    /// Every subclass is exported to MEF under this base type.
     /// </summary>
-    abstract class PeriodicAction<TConfigurationElement>
-        : PeriodicAction
-        where TConfigurationElement : PeriodicActionElement
+    [InheritedExport]
+    internal abstract class PeriodicAction : IDisposable
     {
-        protected readonly TConfigurationElement configuration;
 
-        protected PeriodicAction(TimeSpan historySpan, TConfigurationElement configuration)
-            : base(historySpan)
+        protected readonly TimeSpan historySpan;
+        protected readonly List<HistoryEntry<Exception>> exceptionHistory = new List<HistoryEntry<Exception>>();
+        public IReadOnlyList<HistoryEntry<Exception>> ExceptionHistory => exceptionHistory;
+
+        protected Task session = null;
+        protected CancellationTokenSource sessionStopper = null;
+
+        protected PeriodicAction(TimeSpan historySpan)
         {
-            this.configuration = configuration;
+            this.historySpan = historySpan;
         }
 
-        public override void Start()
+        public abstract void Start();
+        public async Task StopAsync()
         {
-            // A second Start while a session exists does nothing.
-            if (session == null || sessionStopper == null)
+            if (session != null && sessionStopper != null)
             {
-                this.sessionStopper = new CancellationTokenSource();
-                this.session = Task.Run(
-                    async () =>
-                    {
-                        while (!this.sessionStopper.Token.IsCancellationRequested)
-                        {
-                            // Exceptions older than historySpan are dropped before each run.
-                            lock (this.exceptionHistory)
-                            {
-                                this.exceptionHistory.RemoveAll(e => DateTime.Now - e.DateTime > this.historySpan);
-                            }
-
-                            // A failing run is recorded and the loop goes on, so one bad run never
-                            // ends the schedule.
-                            try
-                            {
-                                await this.RunSingleAsync();
-                            }
-                            catch (Exception ex)
-                            {
-                                lock (this.exceptionHistory)
-                                {
-                                    this.exceptionHistory.Add(ex);
-                                }
-                            }
-
-                            // Stopping is noticed during the wait, which ends the loop without
-                            // recording an exception.
-                            try
-                            {
-                                await Task.Delay(this.configuration.Interval, this.sessionStopper.Token);
-                            }
-                            catch (OperationCanceledException)
-                            {
-                                return;
-                            }
-                        }
-                    },
-                    this.sessionStopper.Token);
+                // Cancel first so the session sees the token and can finish its current work,
+                // which the await then waits for.
+                sessionStopper.Cancel();
+                await session;
+                // A Task can only be disposed once it has completed, hence after the await.
+                session.Dispose();
+                session = null;
+                sessionStopper.Dispose();
+                sessionStopper = null;
             }
+        }
+
+        protected abstract Task RunSingleAsync();
+
+        bool disposed = false;
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposed)
+                return;
+            disposed = true;
+        }
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
         }
     }
 }
