@@ -45,7 +45,7 @@ namespace HOMo.Configuration
         }
 
         [ConfigurationProperty("performanceMonitor")]
-        public PerformanceMonitorElement PerformanceCounter
+        public PerformanceMonitorElement PerformanceMonitor
         {
             get => (PerformanceMonitorElement)base["performanceMonitor"];
             set => base["performanceMonitor"] = value;
