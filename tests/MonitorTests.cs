@@ -31,7 +31,7 @@ namespace HOMo.Tests
                 var median = ping.History.Select(e => e.Data.Values.Max(r => r.RoundtripTime)).OrderBy(t => t).ElementAt(ping.History.Count / 2);
                 var status = ping.GetStatus(Always);
                 Assert.Equal(IStatusReporter.Level.Green, status.level);
-                Assert.Equal(string.Format(CultureInfo.InvariantCulture, Resources.iconTextPingFromat, median, 0), status.text);
+                Assert.Equal(string.Format(CultureInfo.InvariantCulture, Resources.iconTextPingFormat, median, 0), status.text);
             }
         }
 

@@ -21,7 +21,7 @@ namespace HOMo.Properties
         /// <summary>
         /// {0}: median round trip in ms, {1}: errors.
         /// </summary>
-        internal static string iconTextPingFromat => ResourceManager.GetString("iconTextPingFromat", Culture);
+        internal static string iconTextPingFormat => ResourceManager.GetString("iconTextPingFormat", Culture);
 
         /// <summary>
         /// {0}: percent.

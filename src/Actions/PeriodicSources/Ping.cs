@@ -64,7 +64,7 @@ namespace HOMo.Actions.PeriodicSources
 			int numErrors = GetNumErrors(timeSpan);
 			long medianRoundTripTime = GetMedianRoundtripTime(timeSpan);
 
-			IStatusReporter.Status status = new IStatusReporter.Status { text = string.Format(CultureInfo.InvariantCulture, Properties.Resources.iconTextPingFromat, medianRoundTripTime, numErrors), level = IStatusReporter.Level.Green };
+			IStatusReporter.Status status = new IStatusReporter.Status { text = string.Format(CultureInfo.InvariantCulture, Properties.Resources.iconTextPingFormat, medianRoundTripTime, numErrors), level = IStatusReporter.Level.Green };
 			if (numErrors > configuration.StatusMaxGreenErrors || medianRoundTripTime > configuration.StatusMaxGreenMedian)
 			{
 				status.level = IStatusReporter.Level.Yellow;
