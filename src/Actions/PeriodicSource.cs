@@ -60,7 +60,7 @@ namespace HOMo.Actions
 
             // GetData runs outside the lock, so readers are not blocked while a slow sample is
             // taken.
-            var data = (HistoryEntry<TData>)(await this.GetData());
+            HistoryEntry<TData> data = await this.GetData();
 
             lock (this.history)
             {

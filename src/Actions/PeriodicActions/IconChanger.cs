@@ -27,7 +27,7 @@ namespace HOMo.Actions.PeriodicActions
 		{
 			IEnumerable<IStatusReporter.Status> statii = statusReporters.Select(r => r.GetStatus(this.configuration.HistorySpan));
 
-			IStatusReporter.Level level = (IStatusReporter.Level)statii.Select(s => s.level).Max(l => (int)l);
+			IStatusReporter.Level level = statii.Max(s => s.level);
 			IEnumerable<string> texts = statii.Select(s => s.text).Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
 
 			// The tray icon belongs to the window's thread, which Mono's NotifyIcon needs.

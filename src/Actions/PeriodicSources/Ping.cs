@@ -106,8 +106,7 @@ namespace HOMo.Actions.PeriodicSources
 			public async Task<KeyValuePair<string, PingReply>> Ping()
 			{
 				PingReply reply = await SendPingAsync(host, timeout, Array.Empty<byte>());
-				KeyValuePair<string, PingReply> retVal = new KeyValuePair<string, PingReply>(host, reply);
-				return retVal;
+				return new KeyValuePair<string, PingReply>(host, reply);
 			}
 		}
 	}
